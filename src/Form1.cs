@@ -490,8 +490,8 @@ namespace PrineZo
             colorTimePlayingColor = q;
             var t = ColorTranslator.FromHtml(timeMutedColor);
             colorTimeMutedColor = t;
-            var p = ColorTranslator.FromHtml(timeStoppedColor);
-            colorTimeStoppedColor = p;
+            var s = ColorTranslator.FromHtml(timeStoppedColor);
+            colorTimeStoppedColor = s;
 
             SetColorsForControls(this, textColor, backColor,
                                  buttonTextColor, buttonBackColor,
