@@ -300,7 +300,9 @@ namespace PrineZo
                 if (newlySelectedFile != lastSelectedSettingsFile)
                 {
                     lastSelectedSettingsFile = newlySelectedFile;
+                    loading = true;
                     LoadSettings(newlySelectedFile);
+                    loading = false;
                 }
             }
         }
