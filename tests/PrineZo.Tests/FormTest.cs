@@ -101,23 +101,23 @@ namespace PrineZo.Tests
             return true;
         }
 
-        /// <summary>Runs an action that shows a modal message box, closes it, and returns its caption.</summary>
+        /// <summary>Runs an action that shows a modal message box, closes it, and returns its text.</summary>
         protected static string CloseMessageBox(Action action)
         {
-            string caption = null;
+            string text = null;
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
                 var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is Form1));
                 if (box == null) return;
                 timer.Stop();
-                caption = box.Text;
+                text = Field<string>(box, "msgbox_text");
                 box.Close();
             };
             timer.Start();
             action();
             timer.Dispose();
-            return caption;
+            return text;
         }
     }
 }
