@@ -249,8 +249,8 @@ namespace ManagedBass
         }
 
         /// <summary>
-        /// Moves a playing stream's position on by the time passed. At its end it wraps with the
-        /// Loop flag and stops without it, and each End sync is called on a thread of its own.
+        /// Notices when a playing stream has reached its end: there it wraps with the Loop flag and
+        /// stops without it, and each End sync is called on a thread of its own.
         /// </summary>
         private static void Advance(int handle, Stream s)
         {
