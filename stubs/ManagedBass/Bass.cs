@@ -25,8 +25,8 @@ namespace ManagedBass
             public readonly List<SyncProcedure> EndSyncs = new List<SyncProcedure>();
         }
 
-        private static readonly object Sync = new object();
-        private static readonly Dictionary<int, Stream> Streams = new Dictionary<int, Stream>();
+        private static readonly object streamsLock = new object();
+        private static readonly Dictionary<int, Stream> streams = new Dictionary<int, Stream>();
         private static int lastHandle;
         private static Timer endTimer;
 
@@ -56,9 +56,9 @@ namespace ManagedBass
 
         public static bool Free()
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                Streams.Clear();
+                streams.Clear();
             }
             return true;
         }
@@ -67,44 +67,44 @@ namespace ManagedBass
         /// Returns 0 when the file can't be opened as audio. Samples are counted at 4 bytes, as
         /// with BassFlags.Float.
         /// </summary>
-        public static int CreateStream(string File, long Offset, long Length, BassFlags Flags)
+        public static int CreateStream(string file, long offset, long length, BassFlags flags)
         {
             var info = new SF_INFO();
-            IntPtr file = sf_open(File, SFM_READ, ref info);
-            if (file == IntPtr.Zero) return 0;
-            sf_close(file);
+            IntPtr sndfile = sf_open(file, SFM_READ, ref info);
+            if (sndfile == IntPtr.Zero) return 0;
+            sf_close(sndfile);
 
-            lock (Sync)
+            lock (streamsLock)
             {
                 var stream = new Stream
                 {
                     BlockAlign = info.channels * 4,
                     Length = info.frames * info.channels * 4,
                     BytesPerSecond = (double)info.samplerate * info.channels * 4,
-                    Flags = Flags
+                    Flags = flags
                 };
-                Streams[++lastHandle] = stream;
+                streams[++lastHandle] = stream;
                 // Ends are also noticed between calls, so that End syncs come on time.
                 if (endTimer == null) endTimer = new Timer(_ => AdvanceAll(), null, 10, 10);
                 return lastHandle;
             }
         }
 
-        public static bool StreamFree(int Handle)
+        public static bool StreamFree(int handle)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                return Streams.Remove(Handle);
+                return streams.Remove(handle);
             }
         }
 
-        public static bool ChannelPlay(int Handle)
+        public static bool ChannelPlay(int handle)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return false;
-                Advance(Handle, s);
+                Advance(handle, s);
                 if (s.State == PlaybackState.Playing) return true;
                 if (s.Start >= s.Length) s.Start = 0;
                 s.State = PlaybackState.Playing;
@@ -113,13 +113,13 @@ namespace ManagedBass
             }
         }
 
-        public static bool ChannelPause(int Handle)
+        public static bool ChannelPause(int handle)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return false;
-                Advance(Handle, s);
+                Advance(handle, s);
                 if (s.State != PlaybackState.Playing) return false;
                 s.Start = Position(s);
                 s.State = PlaybackState.Paused;
@@ -128,99 +128,99 @@ namespace ManagedBass
             }
         }
 
-        public static PlaybackState ChannelIsActive(int Handle)
+        public static PlaybackState ChannelIsActive(int handle)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return PlaybackState.Stopped;
-                Advance(Handle, s);
+                Advance(handle, s);
                 return s.State;
             }
         }
 
-        public static long ChannelGetLength(int Handle)
+        public static long ChannelGetLength(int handle)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 return s == null ? -1 : s.Length;
             }
         }
 
-        public static long ChannelGetPosition(int Handle)
+        public static long ChannelGetPosition(int handle)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return -1;
-                Advance(Handle, s);
+                Advance(handle, s);
                 return Position(s);
             }
         }
 
-        public static bool ChannelSetPosition(int Handle, long Position)
+        public static bool ChannelSetPosition(int handle, long position)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
-                if (s == null || Position < 0 || Position > s.Length) return false;
-                s.Start = Position;
+                var s = Find(handle);
+                if (s == null || position < 0 || position > s.Length) return false;
+                s.Start = position;
                 if (s.State == PlaybackState.Playing) s.Clock.Restart();
                 return true;
             }
         }
 
-        public static double ChannelBytes2Seconds(int Handle, long Position)
+        public static double ChannelBytes2Seconds(int handle, long position)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
-                return s == null ? -1 : Position / s.BytesPerSecond;
+                var s = Find(handle);
+                return s == null ? -1 : position / s.BytesPerSecond;
             }
         }
 
-        public static long ChannelSeconds2Bytes(int Handle, double Position)
+        public static long ChannelSeconds2Bytes(int handle, double position)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return -1;
-                long bytes = (long)(Position * s.BytesPerSecond);
+                long bytes = (long)(position * s.BytesPerSecond);
                 return bytes - bytes % s.BlockAlign;
             }
         }
 
-        public static bool ChannelSetAttribute(int Handle, ChannelAttribute Attribute, double Value)
+        public static bool ChannelSetAttribute(int handle, ChannelAttribute attribute, double value)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return false;
-                s.Volume = Value;
+                s.Volume = value;
                 return true;
             }
         }
 
-        public static BassFlags ChannelFlags(int Handle, BassFlags Flags, BassFlags Mask)
+        public static BassFlags ChannelFlags(int handle, BassFlags flags, BassFlags mask)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return (BassFlags)(-1);
-                Advance(Handle, s);
-                s.Flags = (s.Flags & ~Mask) | (Flags & Mask);
+                Advance(handle, s);
+                s.Flags = (s.Flags & ~mask) | (flags & mask);
                 return s.Flags;
             }
         }
 
-        public static int ChannelSetSync(int Handle, SyncFlags Type, long Parameter, SyncProcedure Procedure)
+        public static int ChannelSetSync(int handle, SyncFlags type, long parameter, SyncProcedure procedure)
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                var s = Find(Handle);
+                var s = Find(handle);
                 if (s == null) return 0;
-                s.EndSyncs.Add(Procedure);
+                s.EndSyncs.Add(procedure);
                 return s.EndSyncs.Count;
             }
         }
@@ -228,7 +228,7 @@ namespace ManagedBass
         private static Stream Find(int handle)
         {
             Stream s;
-            return Streams.TryGetValue(handle, out s) ? s : null;
+            return streams.TryGetValue(handle, out s) ? s : null;
         }
 
         private static long Position(Stream s)
@@ -239,9 +239,9 @@ namespace ManagedBass
 
         private static void AdvanceAll()
         {
-            lock (Sync)
+            lock (streamsLock)
             {
-                foreach (var pair in Streams)
+                foreach (var pair in streams)
                 {
                     Advance(pair.Key, pair.Value);
                 }
@@ -305,5 +305,5 @@ namespace ManagedBass
         End
     }
 
-    public delegate void SyncProcedure(int Handle, int Channel, int Data, IntPtr User);
+    public delegate void SyncProcedure(int handle, int channel, int data, IntPtr user);
 }
