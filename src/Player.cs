@@ -750,10 +750,10 @@ namespace PrineZo
                 StreamHandle = 0;
             }
 
-            if (Dir != null && fileComboBox.SelectedItem != null)
+            if (fileComboBox.SelectedItem != null)
             {
                 string selectedFile = fileComboBox.SelectedItem.ToString();
-                string filePath = Path.Combine(Dir, selectedFile);
+                string filePath = Path.Combine(string.IsNullOrEmpty(Dir) ? Form1.Dir : Dir, selectedFile);
 
                 if (!File.Exists(filePath))
                 {

@@ -95,6 +95,14 @@ namespace PrineZo.Tests
             Assert.NotEqual(oldStream, player.StreamHandle);
             Assert.Equal(2, player.TimeTrackBar.Maximum);
             Assert.Equal(PlaybackState.Playing, State(player));
+
+            // A saved player without a dir= line lists and opens the files beside the exe.
+            File.WriteAllLines(Path.Combine(Dir, "nodir.ini"), new[] { "---", "[]", "file=a.wav", "live=1" });
+            Call(Form, "PopulateComboBoxLoad");
+            Find<ComboBox>("comboBoxLoad").SelectedItem = "nodir.ini";
+            player = Players.Single();
+            FileList(player).SelectedItem = "b.wav";
+            Assert.Equal(PlaybackState.Playing, State(player));
         }
 
         [Fact]
