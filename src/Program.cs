@@ -16,8 +16,17 @@ namespace PrineZo
         static void Main(string[] args)
         {
             // Zero timeout: the first process to own the named mutex becomes primary; any later
-            // launch gets false immediately.
-            bool isPrimaryInstance = mutex.WaitOne(TimeSpan.Zero, true);
+            // launch gets false immediately. A mutex left by a primary that crashed is abandoned; the
+            // wait that reports it still makes this launch the owner.
+            bool isPrimaryInstance;
+            try
+            {
+                isPrimaryInstance = mutex.WaitOne(TimeSpan.Zero, true);
+            }
+            catch (AbandonedMutexException)
+            {
+                isPrimaryInstance = true;
+            }
 
             if (!isPrimaryInstance)
             {

@@ -4,6 +4,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using ManagedBass;
 using Xunit;
@@ -26,6 +28,26 @@ namespace PrineZo.Tests
             Assert.Equal("100", Field<Label>(player, "volumeLabel").Text);
             Assert.Equal(PlaybackState.Playing, State(player));
             Assert.NotEqual(PlaybackState.Playing, State(Players[0]));
+
+            // A start after a primary instance that died owning the mutex becomes the primary.
+            var program = typeof(Form1).Assembly.GetType("PrineZo.Program");
+            var mutex = (Mutex)program.GetField("mutex", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var crashed = new Thread(() => mutex.WaitOne());
+            crashed.Start();
+            crashed.Join();
+            var close = new System.Windows.Forms.Timer { Interval = 50 };
+            close.Tick += (s, e) => { if (Form1.Instance != Form && Form1.Instance.Visible) Form1.Instance.Close(); };
+            close.Start();
+            try
+            {
+                program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
+            }
+            finally
+            {
+                close.Dispose();
+            }
+            Field<System.Windows.Forms.Timer>(Form1.Instance, "updateTimer").Dispose();
+            Assert.NotSame(Form, Form1.Instance);
         }
 
         [Fact]
