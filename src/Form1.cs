@@ -475,6 +475,7 @@ namespace PrineZo
             }
             else
             {
+                WindowState = FormWindowState.Normal;
                 // Without Manual, the form's start position would override the loaded Location
                 // when the window is first shown.
                 StartPosition = FormStartPosition.Manual;
