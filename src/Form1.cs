@@ -627,6 +627,9 @@ namespace PrineZo
                 dragOffset = e.Location;
                 // DoDragDrop does not return until the drag ends.
                 flowLayoutPanel1.DoDragDrop(panel, DragDropEffects.Move);
+                // Hidden here too, since a drag released outside the flow panel or cancelled never
+                // reaches its DragDrop.
+                HidePlaceholderPanel();
             }
         }
 
@@ -816,6 +819,8 @@ namespace PrineZo
 
             p.OnCloseRequested += Player_OnCloseRequested;
             p.Container.MouseDown += Panel_MouseDown;
+            // Runs after the grip's own handler, whose drag has ended by then.
+            p.DragHandle.MouseDown += (sender, e) => HidePlaceholderPanel();
             p.Container.MouseEnter += Panel_MouseEnter;
             p.Container.MouseLeave += Panel_MouseLeave;
 
