@@ -102,7 +102,8 @@ namespace PrineZo
                     try
                     {
                         server.WaitForConnection();
-                        using (StreamReader reader = new StreamReader(server))
+                        // leaveOpen, so the pipe is still open for Disconnect below.
+                        using (StreamReader reader = new StreamReader(server, System.Text.Encoding.UTF8, true, 1024, true))
                         {
                             string filePath = reader.ReadLine();
                             if (!string.IsNullOrEmpty(filePath))
