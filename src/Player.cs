@@ -701,7 +701,7 @@ namespace PrineZo
                 }
                 else
                 {
-                    if (!Bass.ChannelIsActive(StreamHandle).Equals(PlaybackState.Playing))
+                    if (Bass.ChannelIsActive(StreamHandle).Equals(PlaybackState.Stopped))
                     {
                         PlayNextFile();
                     }
